@@ -141,23 +141,25 @@ public class SwaggerHelperTests
         config.BasicAuthPassword = "swagger";
         var client = await Start(config);
 
+        async Task<HttpResponseMessage> Get(string path, string credentials)
+        {
+            var request = new HttpRequestMessage(HttpMethod.Get, path);
+            if (credentials != null)
+            {
+                request.Headers.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(credentials)));
+            }
+            return await client.SendAsync(request);
+        }
+
         foreach (var path in new[] { "/swagger/index.html", "/user/swagger.json", "/order/swagger.json" })
         {
             foreach (var credentials in new[] { null, "admin:wrong" })
             {
-                var request = new HttpRequestMessage(HttpMethod.Get, path);
-                if (credentials != null)
-                {
-                    request.Headers.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(credentials)));
-                }
-                var denied = await client.SendAsync(request);
+                var denied = await Get(path, credentials);
                 Assert.Equal(HttpStatusCode.Unauthorized, denied.StatusCode);
                 Assert.Equal("Basic realm=\"Swagger\"", denied.Headers.WwwAuthenticate.ToString());
             }
-
-            var right = new HttpRequestMessage(HttpMethod.Get, path);
-            right.Headers.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes("admin:swagger")));
-            Assert.Equal(HttpStatusCode.OK, (await client.SendAsync(right)).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, (await Get(path, "admin:swagger")).StatusCode);
         }
 
         // 应用自己的接口不需要认证
