@@ -107,12 +107,13 @@ public class SwaggerHelperTests
         Assert.Contains("""[{"url":"/a/user/swagger.json","name":"user"},{"url":"/a/order/swagger.json","name":"order"}]""", html);
         Assert.Contains("tryItOutEnabled: false", html);
 
+        var withoutVirtualPath = """[{"url":"/user/swagger.json","name":"user"},{"url":"/order/swagger.json","name":"order"}]""";
         html = await (await Start(Config(ShowSwagger.SHOW_UI))).GetStringAsync("/swagger/index.html");
-        Assert.Contains("""[{"url":"/user/swagger.json","name":"user"},{"url":"/order/swagger.json","name":"order"}]""", html);
+        Assert.Contains(withoutVirtualPath, html);
 
         // 本地调试时不带虚拟路径，并可以调试
         html = await (await Start(Config(ShowSwagger.LOCAL_DEBUG, "/a"))).GetStringAsync("/swagger/index.html");
-        Assert.Contains("""[{"url":"/user/swagger.json","name":"user"},{"url":"/order/swagger.json","name":"order"}]""", html);
+        Assert.Contains(withoutVirtualPath, html);
         Assert.Contains("tryItOutEnabled: true", html);
 
         var client = await Start(Config(ShowSwagger.ONLY_JSON));
