@@ -8,12 +8,12 @@ namespace GarsaNex.Util.Swagger.Internals
     {
         public bool Process(OperationProcessorContext context)
         {
-            context.OperationDescription.Path = MyRegex().Replace(context.OperationDescription.Path, x => x.Value.ToLower());
+            context.OperationDescription.Path = SegmentFirstUpperCharRegex().Replace(context.OperationDescription.Path, x => x.Value.ToLower());
             return true;
         }
 
         // /\/[A-Z]/
         [GeneratedRegex(@"(?<=/)([A-Z])")]
-        private static partial Regex MyRegex();
+        private static partial Regex SegmentFirstUpperCharRegex();
     }
 }
