@@ -67,7 +67,7 @@ public class SwaggerHelperTests
         JsonNode.Parse(await client.GetStringAsync($"/{groupId}/swagger.json"));
 
     [Fact]
-    public async Task J1_OneDocumentPerGroup()
+    public async Task OneDocumentPerGroup()
     {
         var client = await Start(Config(ShowSwagger.ONLY_JSON));
         var user = await Document(client, "user");
@@ -85,14 +85,14 @@ public class SwaggerHelperTests
     }
 
     [Fact]
-    public async Task J2_PathSegmentsStartLowerCase()
+    public async Task PathSegmentsStartLowerCase()
     {
         var user = await Document(await Start(Config(ShowSwagger.ONLY_JSON)), "user");
         Assert.NotNull(user["paths"]["/api/users/getById/{Id}"]);
     }
 
     [Fact]
-    public async Task J3_EnumSchemaDescribesItsMembersOnce()
+    public async Task EnumSchemaDescribesItsMembersOnce()
     {
         var order = await Document(await Start(Config(ShowSwagger.ONLY_JSON)), "order");
         var schemas = order["components"]["schemas"];
@@ -101,7 +101,7 @@ public class SwaggerHelperTests
     }
 
     [Fact]
-    public async Task J4_UiListsEveryGroupDocument()
+    public async Task UiListsEveryGroupDocument()
     {
         var html = await (await Start(Config(ShowSwagger.SHOW_UI, "/a"))).GetStringAsync("/swagger/index.html");
         Assert.Contains("""[{"url":"/a/user/swagger.json","name":"user"},{"url":"/a/order/swagger.json","name":"order"}]""", html);
@@ -122,7 +122,7 @@ public class SwaggerHelperTests
     }
 
     [Fact]
-    public async Task J5_LocalDebugAddsHeaderSecuritySchemes()
+    public async Task LocalDebugAddsHeaderSecuritySchemes()
     {
         var user = await Document(await Start(Config(ShowSwagger.LOCAL_DEBUG), ["X-Tenant"]), "user");
         var schemes = user["components"]["securitySchemes"].AsObject();
@@ -134,7 +134,7 @@ public class SwaggerHelperTests
     }
 
     [Fact]
-    public async Task J6_BasicAuthGuardsUiAndDocuments()
+    public async Task BasicAuthGuardsUiAndDocuments()
     {
         var config = Config(ShowSwagger.SHOW_UI);
         config.BasicAuth = true;
@@ -168,7 +168,7 @@ public class SwaggerHelperTests
     }
 
     [Fact]
-    public async Task J7_HideServesNothing()
+    public async Task HideServesNothing()
     {
         var client = await Start(Config(ShowSwagger.HIDE));
         Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync("/user/swagger.json")).StatusCode);
